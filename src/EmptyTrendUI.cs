@@ -121,7 +121,7 @@ public class EmptyTrendUI : MonoBehaviour
         GL.Vertex(new Vector3(topleft.x, xAxisPosY, 0)); // horizontal line with same length as vertical
         GL.Vertex(new Vector3(bottomright.x, xAxisPosY, 0));
         // Ticks start at topleft.x and are spaced by xAxisDelta; with 13 lines the last tick sits
-        // one delta left of rightLineX.
+        // on rightLineX.
         for (int i = 0; i < xAxisLines; i++) // x axis
         {
             GL.Vertex(new Vector3(topleft.x + i * xAxisDelta, xAxisPosY, 0));
@@ -221,8 +221,8 @@ public class EmptyTrendUI : MonoBehaviour
         // Three lines give two intervals, so the delta is half the axis height.
         yAxisDelta = (topleft.y - xAxisPosY) / (yAxisLines - 1); // the distance between each y axis
         xAxisLines = 13; // even spacing between lines on the x axis
-        // Divided by 13 lines, not 12 intervals, so the ticks do not reach rightLineX.
-        xAxisDelta = (float)(rightLineX - topleft.x) / (xAxisLines); // the distance between each x axis
+        // 13 lines make 12 intervals, so the last tick lands on rightLineX.
+        xAxisDelta = (float)(rightLineX - topleft.x) / (xAxisLines - 1); // the distance between each x axis
 
         axisLineLength = myLayoutManager.AxisLineLength;
 

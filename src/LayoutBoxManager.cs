@@ -16,8 +16,7 @@ public class LayoutBoxManager : MonoBehaviour {
     /// </summary>
     public void ActivateLayoutBox(int index)
     {
-        // index equal to Count passes this check and hides every box, because no i matches.
-        if(index>-1 && index<=LayoutBox.Count)
+        if(index>-1 && index<LayoutBox.Count)
         {
             for (int i = 0; i < LayoutBox.Count; i++)
             {

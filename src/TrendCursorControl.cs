@@ -1,4 +1,3 @@
-using OCAS;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -426,8 +425,7 @@ public class TrendCursorControl : MonoBehaviour
 	public void OnValueChanged(float value)
     {
         
-        // Throws if no listener has subscribed, since the event is invoked without a null check.
-        onUpdateTrendCursor(value); // pass event to curve manager
+        onUpdateTrendCursor?.Invoke(value); // pass event to curve manager
     }
 
     #endregion

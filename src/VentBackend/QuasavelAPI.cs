@@ -67,7 +67,7 @@ namespace VentBackend {
         private static extern void setManualMode(short en);
 
         [DllImport("QuasavelLibrary", EntryPoint = "callIASV", CallingConvention = CALL_TYPE.Cdecl)]
-        private static extern float[] callIASV(float p_mv, float p_max, float peep, float fio2, float time, float time_until_in_sbt_range, short iasv_mv_en, short iasv_peep_en, short iasv_o2_en, float co2_shift, float o2_shift, float[] out_IASV);
+        private static extern IntPtr callIASV(float p_mv, float p_max, float peep, float fio2, float time, float time_until_in_sbt_range, short iasv_mv_en, short iasv_peep_en, short iasv_o2_en, float co2_shift, float o2_shift, float[] out_IASV);
 
         [DllImport("QuasavelLibrary", EntryPoint = "updateSBT", CallingConvention = CALL_TYPE.Cdecl)]
         private static extern void updateSBT(float[] sbt_settings);
@@ -1040,7 +1040,7 @@ namespace VentBackend {
         /// Each instance is its own enumerator, so it can be enumerated only once unless it is
         /// reset.
         /// </summary>
-        private abstract class IIASVEnumerator<T>: IEnumerable<T>, IEnumerator<T> {
+        private abstract class IIASVEnumerator<T>: IEnumerable<T>, IEnumerator<T> where T: new() {
 
             T IEnumerator<T>.Current {
                 get { return mCurrent; }
@@ -1065,6 +1065,8 @@ namespace VentBackend {
             /// </summary>
             bool IEnumerator.MoveNext()
             {
+                // Each step fills a new item, so the items already yielded keep their values.
+                mCurrent = new T();
                 if (mIndex < 0) {
                     mCount = APICall(0, mCurrent);
                     if (mCount <= 0) return false;
