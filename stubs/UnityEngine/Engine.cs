@@ -207,7 +207,7 @@ namespace UnityEngine
                 if (t == typeof(MonoBehaviour)) continue;
                 foreach (FieldInfo f in t.GetFields(InstanceFlags | BindingFlags.DeclaredOnly))
                 {
-                    bool serialized = (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized;
+                    bool serialized = (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsDefined(typeof(NonSerializedAttribute));
                     if (f.IsInitOnly || f.IsLiteral || !(serialized || t.Assembly == typeof(Object).Assembly)) continue;
                     if (f.FieldType.IsSubclassOf(typeof(Delegate))) continue;
                     f.SetValue(to, Remap(f.GetValue(from), map));
