@@ -153,6 +153,7 @@ namespace UnityEngine
             }
             if (typeof(Transform).IsAssignableFrom(type)) return m_transform;
             Component c = (Component)Activator.CreateInstance(type, true);
+            Engine.InitSerializedFields(c);
             c.m_gameObject = this;
             m_components.Add(c);
             if (c is MonoBehaviour mb)
