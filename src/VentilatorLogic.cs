@@ -63,7 +63,9 @@ public class VentilatorLogic : MonoBehaviour
 		float peep = SingletonsModeManager.GetEditValueFloat("PEEP", false);
 		float pinsp = SingletonsModeManager.GetEditValueFloat("Pinsp", false);
 
-		if (f_breathTime >= f_breathLength)
+		// The summed samples fall a hair short of the breath length; without the margin each
+		// breath would run one sample long.
+		if (f_breathTime >= f_breathLength - 1e-4f)
 		{
 			float ie = SingletonsModeManager.GetEditValueFloat("I_E", false);
 			int breath_ms = patientModel.beginInspiration(TriggerType.Time, false,

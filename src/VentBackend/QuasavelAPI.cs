@@ -502,7 +502,7 @@ namespace VentBackend {
         private static StringBuilder sbGenderId = new StringBuilder("gender");
 
         /// <summary>
-        /// Piecewise ideal body weight by height. For example, 50 cm gives 5.5, 100 cm gives 17.5,
+        /// Piecewise ideal body weight by height. For example, 50 cm gives 5.5, 100 cm gives 15.4,
         /// and 170 cm gives 66.3 for gender 0 or 61.8 otherwise. Gender only matters above 128 cm.
         /// </summary>
         float IPatientModel.calculateIBW(int gender, float height_cm)
