@@ -64,9 +64,7 @@ public class HoldAndHotControlTests : TestScene
     static ParamControl Control(string id, bool withRef = true)
     {
         GameObject go = Inactive(id);
-        ActiveStateSpriteSwap swap = go.AddComponent<ActiveStateSpriteSwap>();
-        swap.MaxMin = new Text[0];
-        swap.AltMaxMin = new TextMeshProUGUI[0];
+        go.AddComponent<ActiveStateSpriteSwap>();
         if (withRef) go.AddComponent<ButtonRefHolder>().unity_ID = id;
         ParamControl control = go.AddComponent<ParamControl>();
         control.unity_ID = id;
