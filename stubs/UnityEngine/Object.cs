@@ -97,7 +97,6 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(System.Collections.IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
         public void StopCoroutine(Coroutine routine) { Engine.StopCoroutine(routine); }
-        public void StopAllCoroutines() { Engine.StopCoroutines(this); }
 
         /// <summary>Calls the named method of this behaviour after <paramref name="time"/> seconds of scaled time.</summary>
         public void Invoke(string methodName, float time) { Engine.Invoke(this, methodName, time); }

@@ -45,38 +45,23 @@ namespace UnityEngine
         public bool SetPass(int pass) { return true; }
     }
 
-    /// <summary>Records the vertices and colours drawn since the last Camera.Render.</summary>
+    /// <summary>Records the vertices drawn since the last Camera.Render.</summary>
     public static class GL
     {
         public const int LINES = 1;
 
         static readonly List<Vector3> s_vertices = new List<Vector3>();
-        static readonly List<UnityEngine.Color> s_colors = new List<UnityEngine.Color>();
-        static UnityEngine.Color s_color = UnityEngine.Color.white;
 
         /// <summary>Stand-in only: the vertices drawn, in order; two make a line.</summary>
         public static IReadOnlyList<Vector3> vertices { get { return s_vertices; } }
-
-        /// <summary>Stand-in only: the colour in force for each vertex.</summary>
-        public static IReadOnlyList<UnityEngine.Color> colors { get { return s_colors; } }
 
         public static void PushMatrix() { }
         public static void PopMatrix() { }
         public static void LoadPixelMatrix() { }
         public static void Begin(int mode) { }
         public static void End() { }
-        public static void Color(UnityEngine.Color c) { s_color = c; }
-
-        public static void Vertex(Vector3 v)
-        {
-            s_vertices.Add(v);
-            s_colors.Add(s_color);
-        }
-
-        internal static void Clear()
-        {
-            s_vertices.Clear();
-            s_colors.Clear();
-        }
+        public static void Color(UnityEngine.Color c) { }
+        public static void Vertex(Vector3 v) { s_vertices.Add(v); }
+        internal static void Clear() { s_vertices.Clear(); }
     }
 }

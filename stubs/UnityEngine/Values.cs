@@ -83,8 +83,6 @@ namespace UnityEngine
         public static float deltaTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
         public static float time { get { return (float)Engine.s_time; } }
-        public static float unscaledTime { get { return (float)Engine.s_unscaledTime; } }
-        public static int frameCount { get { return Engine.s_frame; } }
         public static float timeScale { get; set; } = 1;
     }
 
