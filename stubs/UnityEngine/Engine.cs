@@ -246,7 +246,6 @@ namespace UnityEngine
         internal static void RunFrame(float seconds)
         {
             s_frame++;
-            Time.unscaledDeltaTime = seconds;
             Time.deltaTime = seconds * Time.timeScale;
             s_unscaledTime += seconds;
             s_time += Time.deltaTime;

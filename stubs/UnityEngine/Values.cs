@@ -81,7 +81,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
         public static float time { get { return (float)Engine.s_time; } }
         public static float timeScale { get; set; } = 1;
     }
