@@ -304,8 +304,9 @@ public class EmptyTrendUI : MonoBehaviour
                     {
                         for (int i = 0; i < ParamFacades.Length; i++)
                         {
+                            if (ParamFacades[i].Label == "") { continue; } // hidden parameters get no unit label
                             newLabel = CreateLabel(myLayoutManager.Curve_UnitYAxis, myLayoutManager.PositionCurveUnitY_TL, AnchorPos.TL); // y axis unit / axis line scaling
-                            newLabel.GetComponent<Text>().text = unitsInUse[i];
+                            newLabel.GetComponent<Text>().text = ParamFacades[i].Unit;
                             newLabel.GetComponent<Text>().color = OrderedValueColors[i];
                             labels.Add(newLabel);
                         }

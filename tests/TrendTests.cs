@@ -35,7 +35,7 @@ public class TrendTests : TestScene
         GameObject go = Inactive("Chart");
         EmptyTrendUI chart = go.AddComponent<EmptyTrendUI>();
         go.GetComponent<RectTransform>().sizeDelta = new Vector2(width, height);
-        chart.OrderedValueColors = new List<Color> { Color.red, Color.green };
+        chart.OrderedValueColors = new List<Color> { Color.red, Color.green, Color.blue };
         chart.TimeLabel = Make<Text>("Time");
         go.SetActive(true);
         EngineHost.RunFrame(0.02f);
@@ -84,9 +84,12 @@ public class TrendTests : TestScene
     [Fact]
     public void MixedUnitsGiveOneUnitLabelEachInTheirColours()
     {
-        Text[] units = Labels(Chart(700, 300, P("Pressure", "cmH2O"), P("Flow", "l/min")), "UnitYAxis");
+        // A parameter not shown in this trend (empty label) between the two shown ones.
+        EmptyTrendUI chart = Chart(700, 300, P("Pressure", "cmH2O"), P("", "ml"), P("Flow", "l/min"));
+        Text[] units = Labels(chart, "UnitYAxis");
         Assert.Equal(new[] { "cmH2O", "l/min" }, units.Select(t => t.text));
-        Assert.Equal(new[] { Color.red, Color.green }, units.Select(t => t.color));
+        Assert.Equal(new[] { Color.red, Color.blue }, units.Select(t => t.color));
+        Assert.Equal(Labels(chart, "NameYAxis").Select(t => t.color), units.Select(t => t.color));
     }
 
     [Fact]
