@@ -3,13 +3,13 @@ using VentBackend;
 
 /// <summary>
 /// Receives the patient model's samples and breaths, keeps the info parameters and runs the hold
-/// maneuvers: a requested hold starts on the next ventilated sample and ends after ten seconds or
-/// on a cancel.
+/// maneuvers: a requested inspiratory hold starts where a breath's inspiration ends, an expiratory
+/// hold where its expiration ends; a hold ends after eleven seconds or on a cancel.
 /// </summary>
 public class ParameterLogic : IVentilatorParameterDataSink
 {
 	#region Params
-	public const float f_holdDuration = 10f;
+	public const float f_holdDuration = 11f;
 	public const uint INSP_HOLD_FLAG = 1u << 17;
 	public const uint EXP_HOLD_FLAG = 1u << 18;
 	#endregion
@@ -67,10 +67,11 @@ public class ParameterLogic : IVentilatorParameterDataSink
 	}
 
 	/// <summary>
-	/// Called once per ventilated sample before the model runs. Starts a requested hold, counts the
-	/// running one and ends it; returns the hold flag the model gets with this sample.
+	/// Called once per ventilated sample before the model runs. Starts a requested hold on the
+	/// sample where its phase ends, counts the running one and ends it; returns the hold flag the
+	/// model gets with this sample.
 	/// </summary>
-	public uint ManeuverFlags(float sampleTime_s)
+	public uint ManeuverFlags(float sampleTime_s, bool b_inspirationEnded, bool b_expirationEnded)
 	{
 		if (b_cancelRequested)
 		{
@@ -79,7 +80,8 @@ public class ParameterLogic : IVentilatorParameterDataSink
 			requestedManeuver = Maneuver.NONE;
 			EndManeuver(ended);
 		}
-		else if (runningManeuver == Maneuver.NONE && requestedManeuver != Maneuver.NONE)
+		else if (runningManeuver == Maneuver.NONE && (requestedManeuver == Maneuver.INSP_HOLD && b_inspirationEnded
+			|| requestedManeuver == Maneuver.EXP_HOLD && b_expirationEnded))
 		{
 			runningManeuver = requestedManeuver;
 			requestedManeuver = Maneuver.NONE;

@@ -28,6 +28,7 @@ public class VentilatorLogic : MonoBehaviour
 	private float f_breathTime;
 	private float f_breathLength;
 	private float f_inspLength;
+	private bool b_lastInspiration;
 	#endregion
 
 	#region Methods
@@ -56,7 +57,8 @@ public class VentilatorLogic : MonoBehaviour
 
 	/// <summary>
 	/// One sample: a new breath when the last one is over, then the model's interval with the
-	/// inspiration and hold flags. A hold keeps the breath where it is until it ends.
+	/// inspiration and hold flags. An inspiratory hold holds the breath from its first sample after
+	/// inspiration, an expiratory hold where the next breath would begin, until the hold ends.
 	/// </summary>
 	private void VentilateSample(float sampleTime)
 	{
@@ -65,7 +67,10 @@ public class VentilatorLogic : MonoBehaviour
 
 		// The summed samples fall a hair short of the breath length; without the margin each
 		// breath would run one sample long.
-		if (f_breathTime >= f_breathLength - 1e-4f)
+		bool b_breathOver = f_breathTime >= f_breathLength - 1e-4f;
+		uint holdFlags = parameterLogic.ManeuverFlags(sampleTime,
+			!b_breathOver && b_lastInspiration && f_breathTime >= f_inspLength, b_breathOver);
+		if (b_breathOver && holdFlags == 0)
 		{
 			float ie = SingletonsModeManager.GetEditValueFloat("I_E", false);
 			int breath_ms = patientModel.beginInspiration(TriggerType.Time, false,
@@ -77,8 +82,8 @@ public class VentilatorLogic : MonoBehaviour
 			f_breathTime = 0;
 		}
 
-		uint holdFlags = parameterLogic.ManeuverFlags(sampleTime);
 		bool b_inspiration = f_breathTime < f_inspLength;
+		b_lastInspiration = b_inspiration;
 		uint flags = (b_inspiration ? INSPIRATION_FLAG : 0) | holdFlags;
 		float pressure = b_inspiration ? peep + pinsp : peep;
 

@@ -79,37 +79,87 @@ public class HoldAndHotControlTests : TestScene
         Frame();
     }
 
+    /// <summary>Runs 20 ms frames, one ventilated sample each, until done; returns the flags and volume of the sample before.</summary>
+    static (uint flags, float volume) Until(System.Func<bool> done)
+    {
+        (uint, float) before = (Logic.LastFlags, Logic.Volume);
+        while (!done())
+        {
+            before = (Logic.LastFlags, Logic.Volume);
+            Frame();
+        }
+        return before;
+    }
+
+    static bool Holding(uint flag) => (Logic.LastFlags & flag) != 0;
+
     [Fact]
-    public void InspiratoryHoldStopsTheFlowAndEndsAfterTenSeconds()
+    public void InspiratoryHoldPressedInExpirationHoldsTheNextBreathsEndInspiration()
     {
         HoldScene();
+        float breath = 60 / Setting("Rate");
+        Run(breath / 2);
+        Assert.False(Holding(1u << 12));
         inspHold.onClick.Invoke();
-        Assert.True(inspActive.gameObject.activeSelf);
-        Run(3.5f);
-        Assert.NotEqual(0u, Logic.LastFlags & (1u << 17));
-        Assert.Equal(0f, Logic.Flow);
-        Assert.True(fill.gameObject.activeSelf);
-        Assert.Equal(3 * 0.1f, fill.fillAmount, 3);
-        Assert.Equal("3", seconds.text);
 
-        Run(7f);
+        (uint flags, float volume) endInspiration = Until(() => Holding(1u << 17));
+        float inspiration = breath * Setting("I_E") / (1 + Setting("I_E"));
+        // The first sample after inspiration: the breaths start one frame in.
+        Assert.InRange(Time.time - 0.02f, breath + inspiration, breath + inspiration + 0.021f);
+        Assert.NotEqual(0u, endInspiration.flags & (1u << 12));
+        Assert.True(fill.gameObject.activeSelf);
+        Run(5f);
+        Assert.Equal(0f, Logic.Flow);
+        Assert.Equal(endInspiration.volume, Logic.Volume);
+    }
+
+    [Fact]
+    public void ExpiratoryHoldPressedInInspirationStartsAtTheEndOfExpirationAndTheBarFillsBeforeItEnds()
+    {
+        (float fill, string seconds) atEnd = default;
+        EventSystemExtension.EndExpHold.AddListener(() => atEnd = (fill.fillAmount, seconds.text));
+        HoldManager hold = HoldScene();
+        hold.StartHoldManeuver(2);
+        Assert.True(Holding(1u << 12));
+
+        (uint flags, float volume) endExpiration = Until(() => Holding(1u << 18));
+        float started = Time.time;
+        Assert.Equal(60 / Setting("Rate"), started - 0.02f, 3);
+        Assert.Equal(0u, endExpiration.flags & (1u << 12));
+        Assert.Equal(0f, Logic.Flow);
+        Assert.True(expActive.interactable);
+
+        Until(() => !Holding(1u << 18));
+        Assert.Equal(started + 11, Time.time, 3);
+        Assert.Equal(1f, atEnd.fill, 3);
+        Assert.Equal("10", atEnd.seconds);
+        Assert.True(Holding(1u << 12));
         Assert.False(fill.gameObject.activeSelf);
-        Assert.True(inspHold.gameObject.activeSelf);
-        Assert.False(inspActive.gameObject.activeSelf);
         Assert.Equal(1, trendClicks);
     }
 
     [Fact]
-    public void CancelEndsAnExpiratoryHoldAtOnce()
+    public void CancelWithdrawsARequestedHoldAndEndsARunningOneAtOnce()
     {
         HoldManager hold = HoldScene();
         hold.StartHoldManeuver(2);
-        Run(1.1f);
-        Assert.NotEqual(0u, Logic.LastFlags & (1u << 18));
-        Assert.True(expActive.interactable);
-
+        Run(1f);
         hold.CancelHoldManeuver();
         Frame();
+        Assert.True(inspHold.gameObject.activeSelf);
+        uint seen = 0;
+        while (Time.time < 60 / Setting("Rate") + 1)
+        {
+            Frame();
+            seen |= Logic.LastFlags;
+        }
+        Assert.Equal(0u, seen & (1u << 18));
+
+        inspHold.onClick.Invoke();
+        Until(() => Holding(1u << 17));
+        hold.CancelHoldManeuver();
+        Frame();
+        Assert.False(Holding(1u << 17));
         Assert.False(fill.gameObject.activeSelf);
         Assert.True(inspHold.gameObject.activeSelf);
     }
