@@ -168,6 +168,7 @@ public class EmptyTrendUI : MonoBehaviour
         {
             y = 1 << (n + 1);
         }
+        if (myRenderTexture != null) { Destroy(myRenderTexture); } // a rebuild frees the previous texture
         myRenderTexture = new RenderTexture(x, y, 0); // render texture to hold the grid lines rendered by the camera
         myRenderTexture.useMipMap = true;
         myRenderTexture.autoGenerateMips = true;
@@ -278,9 +279,8 @@ public class EmptyTrendUI : MonoBehaviour
                 labels.Add(newLabel);
                 unitsInUse.Add(ParamFacades[p].Unit);
 
-                // The unit decision runs only when the last parameter has a non-empty label;
-                // otherwise no unit label is made.
-                if (p == ParamFacades.Length - 1)
+                // The unit decision runs once, at the last parameter with a non-empty label.
+                if (p == System.Array.FindLastIndex(ParamFacades, f => f.Label != ""))
                 {
                     bool theseWillFit = true;
 

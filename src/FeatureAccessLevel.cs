@@ -143,10 +143,10 @@ public class FeatureAccessLevel : MonoBehaviour
 			}
 			yield return null;
 
-			// On a timeout the callback is never invoked, so neither the server list nor the
-			// stored settings get applied.
+			// A timeout counts as a failed request, so the stored settings get applied.
 			if (timer > f_timeOutOnCheck)
 			{
+				value.Invoke(new KeyValuePair<bool, string>(false, ""));
 				Debug.LogWarning("Fetching featureAccessLevel: TIME OUT");
 			}
 			else
@@ -176,8 +176,12 @@ public class FeatureAccessLevel : MonoBehaviour
 				
 
 
-				// If no identifier came back, uuid stays empty and the request goes to the base
-				// path.
+				// Without an identifier there is no file to fetch, so the request counts as failed.
+				if (string.IsNullOrEmpty(uuid))
+				{
+					value.Invoke(new KeyValuePair<bool, string>(false, ""));
+					yield break;
+				}
 				string JSON_url = "https://www.ventsim.example/dam/jcr:" + uuid;
 				WWW actualRequest = new WWW(JSON_url);
 

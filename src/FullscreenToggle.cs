@@ -31,6 +31,11 @@ public class FullscreenToggle : MonoBehaviour
 		FullScreenToggle();
 	}
 
+	private void OnDestroy()
+	{
+		SceneManager.activeSceneChanged -= SceneManager_activeSceneChanged;
+	}
+
 
 	public void FullScreenToggle()
 	{

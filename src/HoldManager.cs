@@ -34,6 +34,7 @@ public class HoldManager : MonoBehaviour
 	private Coroutine cor_holdManeuver;
 	private bool b_isManeuverRunning = false;
 	private bool b_cancel = false;
+	private bool b_stopMissed = false;
 	private int maneuverID;
 
 	private float f_timer = 1;
@@ -49,6 +50,14 @@ public class HoldManager : MonoBehaviour
 		EventSystemExtension.StartExpHold.AddListener(OnStartHoldManeuver);
 		EventSystemExtension.EndInspHold.AddListener(OnStopHoldManeuver);
 		EventSystemExtension.EndExpHold.AddListener(OnStopHoldManeuver);
+	}
+
+	private void OnDestroy()
+	{
+		EventSystemExtension.StartInspHold.RemoveListener(OnStartHoldManeuver);
+		EventSystemExtension.StartExpHold.RemoveListener(OnStartHoldManeuver);
+		EventSystemExtension.EndInspHold.RemoveListener(OnStopHoldManeuver);
+		EventSystemExtension.EndExpHold.RemoveListener(OnStopHoldManeuver);
 	}
 
 
@@ -118,7 +127,8 @@ public class HoldManager : MonoBehaviour
 	public void OnStopHoldManeuver()
 	{
 		// Ignores stop events unless the user cancelled or f_timer is above 2.5, i.e. at least two
-		// ticks of the coroutine have run; an earlier stop event leaves the maneuver running.
+		// ticks of the coroutine have run; an earlier stop event is kept and applied when the
+		// coroutine ends.
 		if (b_cancel || f_timer > 2.5f)
 		{
 			if (cor_holdManeuver != null) { StopCoroutine(cor_holdManeuver); }
@@ -133,8 +143,13 @@ public class HoldManager : MonoBehaviour
 			txt_secondsCount.text = "";
 			b_isManeuverRunning = false;
 			b_cancel = false;
+			b_stopMissed = false;
 			// Resets the counter to its start value for the next maneuver.
 			f_timer = 1;
+		}
+		else if (b_isManeuverRunning)
+		{
+			b_stopMissed = true;
 		}
 	}
 
@@ -158,6 +173,7 @@ public class HoldManager : MonoBehaviour
 
 			yield return null;            // waiting for next frame
 		}
+		if (b_stopMissed) { OnStopHoldManeuver(); }
 		yield return null;
 	}
 	#endregion

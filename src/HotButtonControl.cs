@@ -285,7 +285,7 @@ public class HotButtonControl : MonoBehaviour
     private void OnGUI()
     {
         // OnGUI can run several times per frame, so this can take more than one step per frame.
-        if (GlobalVariables.activeControl != null && GlobalVariables.hotParamControl != null && CurrentValueText != null)
+        if (manager != null && GlobalVariables.activeControl != null && GlobalVariables.hotParamControl != null && CurrentValueText != null)
         {
             float f_curParamValue = manager.GetEditValueFloat(GlobalVariables.activeControl.unity_ID, GlobalVariables.activeControl.bIsVirtual);
 

@@ -14,9 +14,11 @@ public class InteractableSwapEnable : MonoBehaviour
     {
         _myButton = gameObject.GetComponent<Button>();
 
-        // With an empty list, Update would fail on index 0, so the component removes itself.
+        // With an empty list, Update would fail on index 0, so the component disables and removes
+        // itself; Destroy alone waits for the end of the frame, after this frame's Update.
         if (myGameObjectsToActivate.Length == 0)
         {
+            enabled = false;
             Destroy(this);
             Debug.LogError("The interaction activate swap has no objects to activate{0}", gameObject);
         }

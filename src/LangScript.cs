@@ -48,6 +48,11 @@ public class LangScript : MonoBehaviour
         SceneManager.sceneLoaded += SceneManager_sceneLoaded;
 
     }
+
+    private void OnDestroy()
+    {
+        SceneManager.sceneLoaded -= SceneManager_sceneLoaded;
+    }
     private void SceneManager_sceneLoaded(Scene arg0, LoadSceneMode arg1)
     {
         // When scene 2 loads, this takes the dictionary of another LangScript, sharing that
@@ -280,7 +285,7 @@ public class LangScript : MonoBehaviour
         string[] split1 = Regex.Split(dataString, "enum TLanguageID {\\r");
         // Throws if the start marker is missing, because split1 then has one element.
         string[] split2 = Regex.Split(split1[1], "\n};");
-        string[] lines = Regex.Split(split2[0], "\n");
+        string[] lines = Regex.Split(split2[0], "\r?\n"); // a blank line of a CRLF file is empty, not "\r"
         for (int l = 0; l < lines.Length; l++)
         {
             if (lines[l] != null && lines[l] != "")

@@ -122,16 +122,15 @@ public class FeatureAccessAndExpiryTests : TestScene, IDisposable
     }
 
     [Fact]
-    public void TimeoutAppliesNoList()
+    public void TimeoutFallsBackToTheStoredList()
     {
         TcpListener silent = Listen(out _);
-        Users();
+        Users().SetFeatureAccesslevel(new List<Access> { new Access { ID = ID.PVTool, accesslevel = Advanced } });
         FeatureAccessLevel f = Features(Expert, 0.3f);
         RunUntil(() => false, 60);
         silent.Stop();
 
-        Assert.Null(MANAGER_UserManagement.Instance.GetFeatureAccesslevel());
-        Assert.Equal(Expert, f.GetAccessLevel(ID.PVTool));
+        Assert.Equal(Advanced, f.GetAccessLevel(ID.PVTool));
     }
 
     [Fact]

@@ -165,12 +165,12 @@ public class HoldAndHotControlTests : TestScene
     }
 
     [Fact]
-    public void EarlyStopAndSecondStartEventsAreIgnored()
+    public void EarlyStopWaitsForTheCountsEndAndASecondStartIsIgnored()
     {
         HoldScene();
-        inspHold.onClick.Invoke();
+        EventSystemExtension.StartInspHold.Invoke();
         Run(1.5f);
-        // Before the third second only a cancel may end the maneuver.
+        // Before the third second only a cancel ends the maneuver at once.
         EventSystemExtension.EndInspHold.Invoke();
         Assert.True(fill.gameObject.activeSelf);
 
@@ -178,6 +178,19 @@ public class HoldAndHotControlTests : TestScene
         float filled = fill.fillAmount;
         EventSystemExtension.StartExpHold.Invoke();
         Assert.Equal(filled, fill.fillAmount);
+
+        Run(9f);
+        Assert.False(fill.gameObject.activeSelf);
+        Assert.True(inspHold.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void ADestroyedManagerNoLongerAnswersHoldEvents()
+    {
+        Object.Destroy(HoldScene());
+        Frame();
+        EventSystemExtension.StartInspHold.Invoke();
+        Assert.False(fill.gameObject.activeSelf);
     }
 
     [Fact]

@@ -133,7 +133,7 @@ public class LangScriptTests : TestScene
     [Fact]
     public void MappingAndLanguageFileRules()
     {
-        TextAsset mapping = new TextAsset("enum TLanguageID {\r\n\tA = 1, // 2\r\n\tB = 0,\r\n\tC = 3,\r\n};");
+        TextAsset mapping = new TextAsset("enum TLanguageID {\r\n\tA = 1, // 2\r\n\r\n\tB = 0,\r\n\tC = 3,\r\n};");
         TextAsset english = new TextAsset("zero\r\n\r\none cmH20\r\ntwo\r\n") { name = "enGB" };
 
         LangScript lang = Lang(mapping, new List<TextAsset> { english });

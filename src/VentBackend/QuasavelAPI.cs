@@ -365,7 +365,7 @@ namespace VentBackend {
             if ((flags & ((uint)1 << 15)/*PV_MANEUVER*/) == ((uint)1 << 15)) {
 
                 // A PV maneuver clears resetRCPVInflating, so the next pressure-inflation sample
-                // does not zero the sample values.
+                // zeroes the sample values.
                 resetRCPVInflating = false;
                 maneuver_id = rcmdl_maneuver_id.RCMDL_PV_MANEUVER;
 
@@ -389,9 +389,9 @@ namespace VentBackend {
 
                 maneuver_id = rcmdl_maneuver_id.RCMDL_PV_MANEUVER;
 
-                // The values are zeroed only while resetRCPVInflating is true. Setting it to true
-                // again inside this block leaves the flag unchanged.
-                if (resetRCPVInflating) {
+                // The values are zeroed on the first pressure-inflation sample after a PV maneuver;
+                // setting the flag keeps the later samples of that inflation from being zeroed.
+                if (!resetRCPVInflating) {
                     m_smp_flow = m_smp_vol = m_smp_peso = m_smp_paw = m_smp_ptp = 0f;
                     resetRCPVInflating = true;
                 }
