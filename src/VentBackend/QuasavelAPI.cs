@@ -616,23 +616,23 @@ namespace VentBackend {
 
                 m_ScenarioNumber = scenarioNum;
                 m_smp_time = 0;
-                float t_ie = 15;
+                float t_rate = 15;
                 float t_vt = 600;//mli
                 float t_pinsp = 7;
                 float t_fio2 = 0.3f;
                 float t_peep = 5;
-                float t_pasvlimit = 1;
+                float t_ie = 1;
 
 
                 setScenario(scenarioNum);
                 // The time argument here is 0, because m_smp_time was reset above.
                 callModel(
-                    t_ie,
+                    t_rate,
                     vml_to_vpkg(t_vt, (short)m_ScenarioNumber),
                     t_pinsp,
                     t_fio2,
                     t_peep,
-                    t_pasvlimit,
+                    t_ie,
                     m_smp_time,
                     m_out_model,
                     m_out_autoSet
@@ -658,22 +658,22 @@ namespace VentBackend {
 
             m_ScenarioNumber = m_ScenarioCount-1;
             m_smp_time = 0;
-            float t_ie = 15;
+            float t_rate = 15;
             float t_vt = 600;//mli
             float t_pinsp = 7;
             float t_fio2 = 0.3f;
             float t_peep = 5;
-            float t_pasvlimit = 1;
+            float t_ie = 1;
 
 
             setScenario(m_ScenarioNumber);
             callModel(
-                t_ie,
+                t_rate,
                 vml_to_vpkg(t_vt, (short)m_ScenarioNumber),
                 t_pinsp,
                 t_fio2,
                 t_peep,
-                t_pasvlimit,
+                t_ie,
                 m_smp_time,
                 m_out_model,
                 m_out_autoSet
