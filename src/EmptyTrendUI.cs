@@ -223,7 +223,7 @@ public class EmptyTrendUI : MonoBehaviour
         yAxisDelta = (topleft.y - xAxisPosY) / (yAxisLines - 1); // the distance between each y axis
         xAxisLines = 13; // even spacing between lines on the x axis
         // 13 lines make 12 intervals, so the last tick lands on rightLineX.
-        xAxisDelta = (float)(rightLineX - topleft.x) / (xAxisLines - 1); // the distance between each x axis
+        xAxisDelta = (rightLineX - topleft.x) / (xAxisLines - 1); // the distance between each x axis
 
         axisLineLength = myLayoutManager.AxisLineLength;
 

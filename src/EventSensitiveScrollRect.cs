@@ -22,7 +22,7 @@ public class EventSensitiveScrollRect : MonoBehaviour
             // Scrolls to match the dropdown choice, where value 0 gives 1, the top; Count - 2 is
             // the divisor, so fewer than three options gives a division by zero or a negative
             // scroll.
-            float targetScrollValue = 1 - ((float)dd_trends.value / (float)(dd_trends.options.Count - 2));
+            float targetScrollValue = 1 - ((float)dd_trends.value / (dd_trends.options.Count - 2));
             Debug.Log(targetScrollValue);
             scrl_trends.value = targetScrollValue;
             targetValue = targetScrollValue;

@@ -305,8 +305,7 @@ public class HotButtonControl : MonoBehaviour
                     }
                 }
 
-                string valString = "";
-                valString = manager.ReturnNewValue(GlobalVariables.activeControl.unity_ID, GlobalVariables.activeControl.bIsVirtual);
+                string valString = manager.ReturnNewValue(GlobalVariables.activeControl.unity_ID, GlobalVariables.activeControl.bIsVirtual);
 
                 CurrentValueText.text = valString;
             }

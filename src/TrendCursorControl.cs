@@ -253,22 +253,21 @@ public class TrendCursorControl : MonoBehaviour
                 curResoEdges = ref_defaultReso;
             }
 
-            float f_mousePosX = 0;
-            f_mousePosX = Input.mousePosition.x;
+            float f_mousePosX = Input.mousePosition.x;
             // Layout 2 is the half layout; the two flags from GetHalfCurvesPositions pick which
             // edge percentages apply.
             if (ref_layoutManager.i_currentLayout.Equals(2))
             { // if its in half
                 bool b_isLeftSide = false;
                 bool[] b_halfCurvesPositions = ref_layoutManager.GetHalfCurvesPositions();
-                var tt_isHalf = b_halfCurvesPositions[0];
-                var tt_isRightSide = b_halfCurvesPositions[1];
+                var b_isHalf = b_halfCurvesPositions[0];
+                var b_isRightSide = b_halfCurvesPositions[1];
                 // True only for a full-size curve placed on the right side, which has its own left
                 // edge.
-                b_isLeftSide = !tt_isHalf && tt_isRightSide;
+                b_isLeftSide = !b_isHalf && b_isRightSide;
                 // Percent fields are 0-100, hence * 0.01; e.g. 1920 px * 25 * 0.01 = 480 px.
                 f_leftEdge = Screen.width * (b_isLeftSide ? curResoEdges.leftEdgePercentRightSide : curResoEdges.leftEdgePercent) * 0.01f; //! Please do not remove the paranthesises from the ternary shortening!
-				f_rightEdge = Screen.width * (tt_isHalf ? curResoEdges.rightEdgePercentHalf : curResoEdges.rightEdgePercentRightSide) * 0.01f;
+				f_rightEdge = Screen.width * (b_isHalf ? curResoEdges.rightEdgePercentHalf : curResoEdges.rightEdgePercentRightSide) * 0.01f;
                 // Both bounds are exclusive, so a pointer exactly on an edge falls through to the
                 // later branches.
                 if (f_mousePosX > f_leftEdge && f_mousePosX < f_rightEdge)
@@ -290,7 +289,7 @@ public class TrendCursorControl : MonoBehaviour
                 { // if its far left
                     curNormValue = 0;
                 }
-                else if (!tt_isHalf && !tt_isRightSide)
+                else if (!b_isHalf && !b_isRightSide)
                 { // if its in left half screen and it moves towards the right edge
                     f_rightEdge = Screen.width * curResoEdges.rightEdgePercent * 0.01f;
                     if (f_mousePosX > f_rightEdge)
