@@ -263,6 +263,8 @@ public class EmptyTrendUI : MonoBehaviour
         labels = new List<RectTransform>();
         RectTransform newLabel;
         List<string> unitsInUse = new List<string>();
+        // The unit decision runs once, at the last parameter with a non-empty label.
+        int lastShown = System.Array.FindLastIndex(ParamFacades, f => f.Label != "");
         // OrderedValueColors needs at least as many entries as there are parameters, since it is
         // indexed by p.
         for (int p = 0; p < ParamFacades.Length; p++)
@@ -279,8 +281,7 @@ public class EmptyTrendUI : MonoBehaviour
                 labels.Add(newLabel);
                 unitsInUse.Add(ParamFacades[p].Unit);
 
-                // The unit decision runs once, at the last parameter with a non-empty label.
-                if (p == System.Array.FindLastIndex(ParamFacades, f => f.Label != ""))
+                if (p == lastShown)
                 {
                     bool theseWillFit = true;
 
